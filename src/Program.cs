@@ -104,9 +104,9 @@ namespace domain_bu
 						m_backupOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
 					m_backupOptions.SetXmlInfoFile(Path.GetFileName(ftpPath));
 					if(parser.Contains("--ftp-login"))
-						m_backupOptions.SetDumpFtpLogin("--ftp-login");
+						m_backupOptions.SetDumpFtpLogin(parser["--ftp-login"]);
 					if(parser.Contains("--ftp-password"))
-						m_backupOptions.SetDumpFtpLogin("--ftp-password");
+						m_backupOptions.SetDumpFtpPassword(parser["--ftp-password"]);
 					break;
 				}
 				case "--ftp-download":
@@ -118,9 +118,9 @@ namespace domain_bu
 						m_importOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
 					m_importOptions.SetXmlInfoFile(Path.GetFileName(ftpPath));
 					if(parser.Contains("--ftp-login"))
-						m_importOptions.SetDumpFtpLogin("--ftp-login");
+						m_importOptions.SetDumpFtpLogin(parser["--ftp-login"]);
 					if(parser.Contains("--ftp-password"))
-						m_importOptions.SetDumpFtpLogin("--ftp-password");
+						m_importOptions.SetDumpFtpPassword(parser["--ftp-password"]);
 
 					m_importOptions.SetFileDestination(parser["--dump-file"]);
 					break;
