@@ -77,7 +77,7 @@ public class JobTests
 	{
 		String[] ftp = { "--ftp-server", "ftp.test", "--ftp-path", "/dumps/a.xml", "--ftp-login", "bob", "--ftp-password", "pw" };
 		Assert.Contains("written to bob@ftp.test/dumps/a.xml", Run(["--ftp-backup", "--domain-name", "a.test", .. ftp]).output);
-		String local = m_dir + "/my \"dump\" 1.xml";
+		String local = m_dir + "/my \"dump\\\" 1\\";
 		Run(["--ftp-download", "--dump-file", local, .. ftp]);
 		Assert.True(File.Exists(local));
 	}
