@@ -265,7 +265,7 @@ namespace domain_bu
 				result = PmmCliUtils.RunPmmCli(statArgs, null);
 				Console.WriteLine("Checking status...");
 
-				if(result.IsFinishd())
+				if(result.IsFinished())
 				{
 					Console.WriteLine(result.GetFinishedMessage());
 					return result;

@@ -31,7 +31,7 @@ namespace pmm_back_compat_common
 			return Get("task-id");
 		}
 
-		public bool IsFinishd()
+		public bool IsFinished()
 		{
 			return Get("status") == "finished";
 		}
