@@ -54,8 +54,7 @@ namespace domain_bu
 			if(args.Length == 0 || parser[0] == "-h" || parser[0] == "--help")
 				return false;
 
-			var cmd = parser[0];
-			switch(cmd)
+			switch(parser[0])
 			{
 				// These commands are still accepted for old scripts but do nothing, and the tool
 				// exits with 0.
