@@ -98,9 +98,9 @@ namespace domain_bu
 					m_backupOptions.SetXmlInfoFile(parser["--dump-file"]); // looks like a bug, but behavour on this option was the same
 					m_backupOptions.SetDumpFtpHost(parser["--ftp-server"]);
 					String ftpPath = parser["--ftp-path"];
-						// The FTP path is split into directory and file name. For example,
-						// "/dumps/site.xml" gives "/dumps" and "site.xml".
-						m_backupOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
+					// The FTP path is split into directory and file name. For example,
+					// "/dumps/site.xml" gives "/dumps" and "site.xml".
+					m_backupOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
 					m_backupOptions.SetXmlInfoFile(Path.GetFileName(ftpPath));
 					if(parser.Contains("--ftp-login"))
 						m_backupOptions.SetDumpFtpLogin(parser["--ftp-login"]);
@@ -114,7 +114,7 @@ namespace domain_bu
 					m_importOptions = new PmmCliImportParams();
 					m_importOptions.SetDumpFtpHost(parser["--ftp-server"]);
 					String ftpPath = parser["--ftp-path"];
-						m_importOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
+					m_importOptions.SetDumpDir(Path.GetDirectoryName(ftpPath));
 					m_importOptions.SetXmlInfoFile(Path.GetFileName(ftpPath));
 					if(parser.Contains("--ftp-login"))
 						m_importOptions.SetDumpFtpLogin(parser["--ftp-login"]);
