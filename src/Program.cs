@@ -147,10 +147,9 @@ namespace domain_bu
 			// The time is converted to UTC first so the count does not depend on the local time
 			// zone.
 			ct = ct.ToUniversalTime();
-			DateTime dtstart = new DateTime(1970,1,1);
 			// This gives whole seconds since 1970-01-01 with the remainder truncated. For example,
 			// a creation time of 1970-01-02 00:00:30 UTC prints 86430.
-			Int64 unixtime = (ct.Ticks  - dtstart.Ticks ) / TimeSpan.TicksPerSecond;
+			Int64 unixtime = (ct.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
 			Console.WriteLine(unixtime.ToString());
 		}
 
