@@ -222,7 +222,7 @@ namespace domain_bu
 					throw new PmmCliException(1, "Empty session id in responce");
 				m_restoreOptions.SetSessionId(sid);
 				input = m_restoreOptions.GetRestoreTaskDescription();
-				result = ExecPmmCli(args, input);
+				ExecPmmCli(args, input);
 			}
 		}
 
